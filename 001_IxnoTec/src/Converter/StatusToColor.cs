@@ -1,0 +1,37 @@
+using System;
+using System.Globalization;
+using System.Windows.Data;
+using System.Windows.Media;
+
+namespace IxnoTec.Converter
+{
+    /// <summary>
+    /// One-way converter: false gives a red brush, true gives a green brush.
+    /// </summary>
+    public class StatusToColor : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // A new brush is created on every call. The initial black is always overwritten below.
+            SolidColorBrush color = new();
+            color.Color = Color.FromRgb(0, 0, 0);
+            // Throws when value is null or not a bool.
+            var boolVal = (bool)value;
+            if (!boolVal)
+            {
+                color.Color = Color.FromRgb(0xff, 0x00, 0x00);
+            }
+            else
+            {
+                color.Color = Color.FromRgb(0x00, 0xff, 0x00);
+            }
+            return color;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // Only one-way bindings are supported.
+            throw new NotSupportedException();
+        }
+    }
+}

@@ -1,0 +1,88 @@
+namespace JsonDataClass
+{
+    /// <summary>
+    /// Values are positional and may be stored with transactions; append new kinds only at the end.
+    /// </summary>
+    public enum TransactionType
+    {
+        Receiving,
+        TransferReceiving,
+        Picking,
+        Packing,
+        Palletization,
+        DePalletization,
+        Merge,
+        Split,
+        StockTake,
+        Disposal,
+        /// <summary>
+        /// Writeoff and WebWriteOff are separate kinds with different values.
+        /// </summary>
+        Writeoff,
+        WebWriteOff,
+        Issuance,
+        Discrepancy,
+        QualityCheck,
+        MarkSold,
+        SalesReturn,
+        Putaway,
+        Missing,
+        CancelOrder,
+        CancelWriteOff,
+        CancelDisposal,
+        PcrCsr,
+        Custom,
+        Adjustment,
+        CancelAdjustment,
+        AdhocPairing,
+        VendorReturn,
+        CustomerReturn,
+        Register,
+        Pairing,
+        FreePairing,
+        StockCountAdjustment,
+        CloseReceiving,
+        CloseTransferReceiving,
+        BarcodeReceive,
+        BarcodePicking,
+        ClosePickPack,
+        ClosePicking,
+        CloseIssuance,
+        Reserved,
+        Unreserved,
+        Unpick,
+        UnPair,
+        TransferPairing,
+        TransferPicking,
+        Misc,
+        Reservation,
+        TransferPutaway,
+        ReceivingAmendment,
+        SkuConversion,
+        Migration,
+        ContainerMigration,
+        ContainerTransfer,
+        WebMigration,
+        CancelTransferReceiving,
+        CancelIssuance,
+        Swap,
+        EcommSalesReturn,
+        /// <summary>
+        /// These cancellation kinds are distinct from the Cancel-prefixed kinds above; each has its
+        /// own value.
+        /// </summary>
+        ReceivingCancellation,
+        IssuanceCancellation,
+        DeliveryOrderCancellation,
+        PickingCancellation,
+        DiscrepancyAutoIssuance,
+        DiscrepancyAutoReceiving,
+        EcommUnpick,
+        DorvanixCancelReceiving,
+        UomConversion,
+        QuarantineConversion,
+        WebPairing,
+        WebUnpair,
+        Sorting,
+    }
+}
