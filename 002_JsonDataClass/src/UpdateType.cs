@@ -1,4 +1,3 @@
-using JsonDataClass.DataAnnotation;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System.Runtime.Serialization;

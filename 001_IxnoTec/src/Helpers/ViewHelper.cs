@@ -5,7 +5,6 @@ using System.Drawing.Imaging;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using MahApps.Metro.Controls;
-using Xceed.Wpf.Toolkit.Primitives;
 
 namespace IxnoTec.Helpers
 {
@@ -18,7 +17,7 @@ namespace IxnoTec.Helpers
                 System.Windows.MessageBox.Show("Error occured", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }catch(Exception ex)
             {
-                LogHelper.LogWrite(ex);
+                LogHelper.LogError(ex);
             }
         }
         public static void ShowError(string message)
@@ -29,7 +28,7 @@ namespace IxnoTec.Helpers
             }
             catch (Exception ex)
             {
-                LogHelper.LogWrite(ex);
+                LogHelper.LogError(ex);
             }
         }
         /// <summary>
@@ -46,14 +45,14 @@ namespace IxnoTec.Helpers
                     message += (" " + exception.InnerException.Message);
                 }
 
-                LogHelper.LogWrite(exception);
+                LogHelper.LogError(exception);
                 System.Windows.MessageBox.Show(message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             catch (Exception ex)
             {
                // Swallowed so that callers invoking this from their own catch blocks never get a
                // second exception.
-               LogHelper.LogWrite(ex);
+               LogHelper.LogError(ex);
             }
         }
     }

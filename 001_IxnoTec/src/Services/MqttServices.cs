@@ -80,7 +80,7 @@ namespace IxnoTec.Services
             }
             catch (Exception ex)
             {
-                LogHelper.LogWrite(ex);
+                LogHelper.LogError(ex);
                 ViewHelper.ShowError(ex);
             }
         }
@@ -112,7 +112,7 @@ namespace IxnoTec.Services
             }
             catch (Exception ex)
             {
-                LogHelper.LogWrite(ex);
+                LogHelper.LogError(ex);
             }
         }
 
@@ -160,8 +160,7 @@ namespace IxnoTec.Services
             }
             catch (Exception ex)
             {
-                Windows.MessageWindow messageWindow = new Windows.MessageWindow("Unable to connect mqtt");
-                messageWindow.ShowDialog();
+                CustomMessageBox.MaterialMessageBox.ShowError("Unable to connect mqtt");
                 return false;
             }
         }
@@ -273,7 +272,7 @@ namespace IxnoTec.Services
             }
             catch (Exception ex)
             {
-                LogHelper.LogWrite(ex);
+                LogHelper.LogError(ex);
             }
         }
 

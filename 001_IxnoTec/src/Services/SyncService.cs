@@ -238,7 +238,7 @@ namespace IxnoTec.Services
 
                 // The raw DateTime is interpolated with the current culture's default format, not
                 // the yyyy-MM-dd format sent to the server.
-                LogHelper.LogIntegration($"{{ \"lastSyncDate\":\"{lastSyncDate}\" }}");
+                LogHelper.LogIntegration($"{{ \"lastSyncDate\":\"{lastSyncDate}\" }}", true);
 
                 var response = RestClient.Execute(request);
 
@@ -288,7 +288,7 @@ namespace IxnoTec.Services
 
                 // The request body is logged before sending; the token is added afterwards and so
                 // is never part of this log.
-                LogHelper.LogIntegration(JsonConvert.SerializeObject(reqInput));
+                LogHelper.LogIntegration(JsonConvert.SerializeObject(reqInput), true);
 
                 request.AddHeader("Authorization", $"Bearer {token}");
 
@@ -340,7 +340,7 @@ namespace IxnoTec.Services
 
                 request.AddJsonBody(reqInput);
 
-                LogHelper.LogIntegration(JsonConvert.SerializeObject(reqInput));
+                LogHelper.LogIntegration(JsonConvert.SerializeObject(reqInput), true);
 
                 request.AddHeader("Authorization", $"Bearer {token}");
 
@@ -407,7 +407,7 @@ namespace IxnoTec.Services
 
                 request.AddJsonBody(reqInput);
 
-                LogHelper.LogIntegration(JsonConvert.SerializeObject(reqInput));
+                LogHelper.LogIntegration(JsonConvert.SerializeObject(reqInput), true);
 
 
                 request.AddHeader("Authorization", $"Bearer {token}");
@@ -716,7 +716,7 @@ namespace IxnoTec.Services
 
                 request.AddJsonBody(reqInput);
 
-                LogHelper.LogIntegration(JsonConvert.SerializeObject(reqInput));
+                LogHelper.LogIntegration(JsonConvert.SerializeObject(reqInput), true);
 
 
                 request.AddHeader("Authorization", $"Bearer {token}");

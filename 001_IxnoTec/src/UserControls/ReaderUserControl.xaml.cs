@@ -67,6 +67,22 @@ namespace IxnoTec.UserControls
             LoadSettings();
             GetReaders();
             connectionTimer.Start();
+            // The interval is kept in seconds in UserSettings.json, as AutoMarkSoldTimerWindow
+            // writes it; the timer runs when the server enabled auto mark sold at login.
+            var userSettingsManager = new SettingsManager<UserSettings>("UserSettings.json");
+            var userSettings = userSettingsManager.LoadSettings();
+            if (userSettings == null)
+            {
+                userSettings = new UserSettings();
+                userSettingsManager.SaveSettings(userSettings);
+            }
+            autoMarkSoldTimer = new System.Timers.Timer(userSettings.AutoMarkSoldIntervalSeconds * 1000);
+            autoMarkSoldTimer.Elapsed += AutoMarkSoldTimer_Elapsed;
+            autoMarkSoldTimer.AutoReset = true;
+            if (_appSettings.EnableAutoMarkSold)
+            {
+                autoMarkSoldTimer.Start();
+            }
         }
 
         private void ConnectionTimer_Elapsed(object? sender, System.Timers.ElapsedEventArgs e)

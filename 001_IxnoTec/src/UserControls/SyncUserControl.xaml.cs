@@ -18,11 +18,11 @@ using RestSharp.Authenticators;
 using JsonDataClass;
 using JsonDataClass.Sync;
 using System.Text.Json;
-using IxnoTec.Utilities;
 using JsonDataClass.Mongo;
 using MongoDB.Driver;
 using System.Windows;
 using XceedControlsNET.controls;
+using ReaderModel = JsonDataClass.Mongo.ReaderModel;
 
 namespace IxnoTec.UserControls
 {

@@ -1,4 +1,3 @@
-using JsonDataClass.V2;
 using System.Collections.ObjectModel;
 
 namespace IxnoTec.ViewModels

@@ -158,7 +158,7 @@ namespace IxnoTec.Windows
 
                 if (string.IsNullOrEmpty(_appSettings.ServerHost))
                 {
-                    AlertHelper.ShowAlert("Settings Error", "Please check server settings.", false);
+                    MaterialMessageBox.ShowError("Please check server settings.", "Settings Error", false);
                 }
 
                 if (string.IsNullOrEmpty(passwordTxtBox.Password))
@@ -174,7 +174,7 @@ namespace IxnoTec.Windows
             catch (Exception ex)
             {
                 LogHelper.LogError(ex);
-                AlertHelper.ShowAlert("Error", "An error occurred while trying to login. Please try again later.", false);
+                MaterialMessageBox.ShowError("An error occurred while trying to login. Please try again later.", "Error", false);
             }
         }
 
@@ -244,7 +244,7 @@ namespace IxnoTec.Windows
             }
             else
             {
-                AlertHelper.ShowAlert("Login Error", "Failed to login! Please check username and password.", false);
+                MaterialMessageBox.ShowError("Failed to login! Please check username and password.", "Login Error", false);
             }
         }
 

@@ -3,7 +3,7 @@ using IxnoTec.Models;
 using IxnoTec.Services;
 using IxnoTec.UserControls;
 using IxnoTec.ViewModels;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using Microsoft.Web.Administration;
 using MongoDB.Driver;
 using System;
@@ -53,6 +53,8 @@ namespace IxnoTec.Windows
             tb.TrayMouseDoubleClick += Tb_TrayMouseDoubleClick;
            
             tb.Visibility = Visibility.Visible;
+            // A TaskbarIcon kept in resources is not in any visual tree, so it is created here.
+            tb.ForceCreate(false);
         }
 
         private void Tb_TrayMouseDoubleClick(object sender, RoutedEventArgs e)

@@ -1,5 +1,4 @@
 using System.Windows;
-using IxnoTec.Devices;
 using IxnoTec.Helpers;
 using IxnoTec.Services;
 

@@ -1,10 +1,8 @@
 using System;
 using System.Windows;
-using IxnoTec.Devices;
 using IxnoTec.Helpers;
 using IxnoTec.Models;
 using IxnoTec.Services;
-using MahApps.Metro.Controls.Dialogs;
 using IxnoTec.ViewModels;
 
 namespace IxnoTec.Windows

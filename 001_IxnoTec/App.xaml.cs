@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace IxnoTec
+{
+    /// <summary>
+    /// Starts LoginWindow (StartupUri).
+    /// </summary>
+    public partial class App : Application
+    {
+    }
+}
