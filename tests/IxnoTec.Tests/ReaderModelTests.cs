@@ -36,7 +36,7 @@ namespace IxnoTec.Tests
         }
 
         [Fact]
-        public void ConnectsReadsTagsAndFollowsThePeer()
+        public async Task ConnectsReadsTagsAndFollowsThePeer()
         {
             var listener = new TcpListener(IPAddress.Loopback, 5084);
             listener.Start();
@@ -49,8 +49,7 @@ namespace IxnoTec.Tests
                 reader.TagRead += read => { foreach (var tag in read) tags.Enqueue(tag); };
 
                 using var peer = listener.AcceptTcpClient();
-                Assert.True(connected.Task.Wait(Timeout));
-                Assert.Equal("1", connected.Task.Result);
+                Assert.Equal("1", await connected.Task.WaitAsync(Timeout));
                 reader.IsConnected = true;
                 WaitUntil(() => reader.IsReading);
                 var power = reader.RfidReader.Config.Antennas[1].GetConfig().TransmitPowerIndex;
@@ -77,7 +76,7 @@ namespace IxnoTec.Tests
         }
 
         [Fact]
-        public void ForceDisconnectOfAConnectedReaderReportsSuccessAndAnAbsentReaderNeverConnects()
+        public async Task ForceDisconnectOfAConnectedReaderReportsSuccessAndAnAbsentReaderNeverConnects()
         {
             var listener = new TcpListener(IPAddress.Loopback, 5084);
             listener.Start();
@@ -89,12 +88,11 @@ namespace IxnoTec.Tests
                 reader.ConnectStatus += model => connected.TrySetResult(model);
                 reader.DisconnectStatus += success => disconnected.TrySetResult(success);
                 using var peer = listener.AcceptTcpClient();
-                Assert.True(connected.Task.Wait(Timeout));
+                await connected.Task.WaitAsync(Timeout);
 
                 reader.ForceDisconnect();
 
-                Assert.True(disconnected.Task.Wait(Timeout));
-                Assert.True(disconnected.Task.Result);
+                Assert.True(await disconnected.Task.WaitAsync(Timeout));
                 Assert.False(reader.IsConnected);
                 Assert.False(reader.RfidReader.IsConnected);
             }
