@@ -62,7 +62,6 @@ namespace WarehouseServer
             app.MapGet("/", () => Results.Ok(new { Service = "WarehouseServer", Serials = state.GetSerials().Count }));
 
             MapWarehouse(app.MapGroup("/Api"), state);
-            MapWarehouse(app, state);
             MapStoreApi(app, state);
             return app;
         }
