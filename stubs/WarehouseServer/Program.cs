@@ -122,7 +122,7 @@ namespace WarehouseServer
             // Keyset paging by UpdatedDate (strictly after LastBatchTimestamp).
             secured.MapPost("V2/Dorvanix/MarkSold/GetItemSerialsBySyncDate2", (JsonSerialSoldInfoPost body) =>
             {
-                var after = WarehouseState.ToLocal(body.LastBatchTimestamp);
+                var after = WarehouseState.ToSyncZone(body.LastBatchTimestamp);
                 return SerialPage(body, state.ChangedSince(body.LastSyncDate).Where(s => after == null || s.UpdatedDate > after));
             });
 
@@ -198,7 +198,7 @@ namespace WarehouseServer
             return Results.Ok(new JsonSerialSoldInfoResponse { Success = true, Message = $"{page.Count} serial(s)", Serials = page });
         }
 
-        // The client sends "yyyy-MM-dd HH:mm:ss" local time; absent or empty means no lower bound.
+        // The client sends "yyyy-MM-dd HH:mm:ss" in WarehouseState.SyncZone; absent or empty means no lower bound.
         private static bool TryParseSyncDate(string? text, out DateTime? date)
         {
             date = null;
@@ -209,7 +209,7 @@ namespace WarehouseServer
             if (DateTime.TryParseExact(text, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out var parsed)
                 || DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out parsed))
             {
-                date = WarehouseState.ToLocal(parsed);
+                date = WarehouseState.ToSyncZone(parsed);
                 return true;
             }
             return false;

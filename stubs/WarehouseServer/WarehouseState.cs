@@ -67,10 +67,13 @@ namespace WarehouseServer
             return new WarehouseState(seed);
         }
 
-        /// <summary>Brings a client date to local time; unspecified dates are taken as local.</summary>
-        public static DateTime? ToLocal(DateTime? date)
+        /// <summary>The zone SyncUserControl converts its sync dates to; the serials' dates are its wall-clock.</summary>
+        public static readonly TimeZoneInfo SyncZone = TimeZoneInfo.FindSystemTimeZoneById("Singapore Standard Time");
+
+        /// <summary>Brings a client date to SyncZone wall-clock; dates without a zone are taken as they are.</summary>
+        public static DateTime? ToSyncZone(DateTime? date)
         {
-            return date is DateTime d && d.Kind == DateTimeKind.Utc ? d.ToLocalTime() : date;
+            return date is DateTime d && d.Kind != DateTimeKind.Unspecified ? TimeZoneInfo.ConvertTime(d, SyncZone) : date;
         }
 
         public JsonAuthHeader? Login(string? username, string? password)
@@ -117,7 +120,7 @@ namespace WarehouseServer
         /// <summary>Serials with UpdatedDate after since (all when null), by UpdatedDate then ItemSerialId.</summary>
         public List<JsonSerialSoldInfo> ChangedSince(DateTime? since)
         {
-            since = ToLocal(since);
+            since = ToSyncZone(since);
             lock (_gate)
             {
                 return _serials.Where(s => since == null || s.UpdatedDate > since)
@@ -267,11 +270,11 @@ namespace WarehouseServer
             }
         }
 
-        // Whole milliseconds, local and unspecified like the seed's dates, and always later than
-        // every date so far, so keyset paging by timestamp never ties. Called under the lock.
+        // Whole milliseconds, SyncZone wall-clock and unspecified like the seed's dates, and always
+        // later than every date so far, so keyset paging by timestamp never ties. Called under the lock.
         private DateTime NextStamp()
         {
-            var now = DateTime.Now;
+            var now = TimeZoneInfo.ConvertTime(DateTime.UtcNow, SyncZone);
             now = new DateTime(now.Ticks - now.Ticks % TimeSpan.TicksPerMillisecond, DateTimeKind.Unspecified);
             _lastStamp = now > _lastStamp ? now : _lastStamp.AddMilliseconds(1);
             return _lastStamp;

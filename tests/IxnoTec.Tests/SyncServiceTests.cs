@@ -122,7 +122,8 @@ namespace IxnoTec.Tests
         public async Task PostedSoldSerialsComeDownSoldInTheNextSyncAndAlarmRecordsArePosted()
         {
             var token = await Login();
-            var before = DateTime.Now.AddSeconds(-1);
+            // Converted as SyncUserControl.PerformServerSync converts the date it sends.
+            var before = TimeZoneInfo.ConvertTime(DateTime.Now.AddSeconds(-1), TimeZoneInfo.FindSystemTimeZoneById("Singapore Standard Time"));
             var sold = new List<MarkSoldSerialModel>
             {
                 new MarkSoldSerialModel { Epc = "303401010000000000001002", ItemMasterCode = "ITM101-01", Qty = 1, CreatedDate = DateTime.Now, PosId = "1" },
