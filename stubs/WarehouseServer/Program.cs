@@ -199,6 +199,7 @@ namespace WarehouseServer
         }
 
         // The client sends "yyyy-MM-dd HH:mm:ss" in WarehouseState.SyncZone; absent or empty means no lower bound.
+        // ChangedSince brings the date to that zone.
         private static bool TryParseSyncDate(string? text, out DateTime? date)
         {
             date = null;
@@ -209,7 +210,7 @@ namespace WarehouseServer
             if (DateTime.TryParseExact(text, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out var parsed)
                 || DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out parsed))
             {
-                date = WarehouseState.ToSyncZone(parsed);
+                date = parsed;
                 return true;
             }
             return false;
