@@ -1,3 +1,4 @@
+using IxnoTec.Models;
 using IxnoTec.Services;
 using MQTTnet;
 using MQTTnet.Server;
@@ -77,6 +78,33 @@ namespace IxnoTec.Tests
             finally
             {
                 await server.StopAsync();
+            }
+        }
+
+        [Fact]
+        public async Task SavedConnectionSettingsLoadBackWhenStartedFromAnotherFolder()
+        {
+            var saved = Path.Combine(AppContext.BaseDirectory, MqttSettings.configFileName);
+            var startFolder = Directory.CreateTempSubdirectory("ixnotec-cwd").FullName;
+            var previousFolder = Directory.GetCurrentDirectory();
+            MqttSettings.connectedMqttSettings = new MqttSettings.ConnectedMqttSettings
+            {
+                Name = "gate", Protocol = "mqtt://", Host = "127.0.0.1", Port = 1884, ClientId = "ixnotec", Username = "", Password = ""
+            };
+            try
+            {
+                await MqttSettings.WriteConfigAsync();
+                MqttSettings.connectedMqttSettings = new MqttSettings.ConnectedMqttSettings();
+                Directory.SetCurrentDirectory(startFolder);
+
+                Assert.True(await MqttSettings.LoadConnectedMqttConfigAsync());
+                Assert.Equal(("gate", "127.0.0.1", 1884), (MqttSettings.connectedMqttSettings.Name, MqttSettings.connectedMqttSettings.Host, MqttSettings.connectedMqttSettings.Port));
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(previousFolder);
+                Directory.Delete(startFolder, true);
+                File.Delete(saved);
             }
         }
 

@@ -50,7 +50,7 @@ namespace IxnoTec.Tests
 
                 using var peer = listener.AcceptTcpClient();
                 Assert.Equal("1", await connected.Task.WaitAsync(Timeout));
-                reader.IsConnected = true;
+                Assert.True(reader.IsConnected);
                 WaitUntil(() => reader.IsReading);
                 var power = reader.RfidReader.Config.Antennas[1].GetConfig().TransmitPowerIndex;
                 Assert.Equal(2750, reader.RfidReader.ReaderCapabilities.TransmitPowerLevelValues[power]);
@@ -95,6 +95,23 @@ namespace IxnoTec.Tests
                 Assert.True(await disconnected.Task.WaitAsync(Timeout));
                 Assert.False(reader.IsConnected);
                 Assert.False(reader.RfidReader.IsConnected);
+
+                // Connect again with an address and port given, as the Reader Settings dialog does.
+                var other = new TcpListener(IPAddress.Loopback, 0);
+                other.Start();
+                try
+                {
+                    var reconnected = new TaskCompletionSource<string>();
+                    reader.ConnectStatus += model => reconnected.TrySetResult(model);
+                    reader.Connect("127.0.0.1", (uint)((IPEndPoint)other.LocalEndpoint).Port);
+                    using var otherPeer = await other.AcceptTcpClientAsync().WaitAsync(Timeout);
+                    await reconnected.Task.WaitAsync(Timeout);
+                    Assert.True(reader.IsConnected);
+                }
+                finally
+                {
+                    other.Stop();
+                }
             }
             finally
             {

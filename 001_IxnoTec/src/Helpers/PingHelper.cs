@@ -39,7 +39,7 @@ namespace IxnoTec.Helpers
         /// </summary>
         public static bool Ping(string hostUri)
         {
-            Ping ping = new Ping();
+            using Ping ping = new Ping();
             var result = ping.Send(hostUri, 1000); // 1 sec time out
             return result.Status == IPStatus.Success;
         }

@@ -71,10 +71,10 @@ namespace IxnoTec.Modal
 
                 if (ValidateSettings(settings))
                 {
-                    // The connection being edited is left out, so saving it under its unchanged
-                    // name is not reported as a duplicate.
+                    // The connection being edited is left out by its name, as the configuration was
+                    // read from disk, so saving it under its unchanged name is not a duplicate.
                     var existingConn = configuration.Connections.FirstOrDefault(c =>
-                        c.Name == settings.Name && c != existingConnection);
+                        c.Name == settings.Name && c.Name != existingConnection?.Name);
 
                     if (existingConn != null)
                     {

@@ -73,6 +73,8 @@ namespace IxnoTec.Modal
                     }
                     else
                     {
+                        // The old topic is subscribed again, as the settings still list it.
+                        await _mqttServices.SubscribeToTopic(_topicItem.Topic, _topicItem.QoS);
                         MessageBox.Show("Failed to update topic subscription. Please try again.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     }
                 }

@@ -24,8 +24,9 @@ public class MqttSettings
     {
         try
         {
-            // The bare file name resolves against the current working directory.
-            var jsonContent = await File.ReadAllTextAsync(configFileName, cancellationToken);
+            // Read from beside the executing assembly, where WriteConfigAsync writes.
+            string _fileName = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location)!, configFileName);
+            var jsonContent = await File.ReadAllTextAsync(_fileName, cancellationToken);
             dynamic jsonSettings = JObject.Parse(jsonContent);
 
             // A missing ConnectedMqttSettings object throws here, so the catch installs defaults.

@@ -142,7 +142,9 @@ namespace IxnoTec.Models
                         // capped to 3000.
                         var devltPower = antenna.Power * 100 > maxPower ? maxPower : antenna.Power * 100;
 
-                        var currentPowerIndex = Array.FindIndex(RfidReader.ReaderCapabilities.TransmitPowerLevelValues, x => x == devltPower); 
+                        // A power between or below the table's entries takes the nearest lower
+                        // entry, or the first one.
+                        var currentPowerIndex = Math.Max(0, Array.FindLastIndex(RfidReader.ReaderCapabilities.TransmitPowerLevelValues, x => x <= devltPower));
                         currentConfig.TransmitPowerIndex = (ushort)currentPowerIndex;
 
                         currentConfig.TransmitFrequencyIndex = (ushort)1;
@@ -189,11 +191,11 @@ namespace IxnoTec.Models
             }
         }
 
-        public void Connect(string ip)
+        public void Connect(string ip, uint port = 5084)
         {
             try
             {
-                connectBackgroundWorker.RunWorkerAsync(new JsonConnect { Type = "Connect", Ip = ip });
+                connectBackgroundWorker.RunWorkerAsync(new JsonConnect { Type = "Connect", Ip = ip, Port = port });
             }
             catch (Exception Error)
             {
@@ -411,7 +413,9 @@ namespace IxnoTec.Models
                     // retry and no ConnectStatus follow.
                     if (PingHelper.Ping(data.Ip))
                     {
-                        RfidReader = new RFIDReader(data.Ip, 5084, 0);
+                        // A reader left by an earlier connect is released before it is replaced.
+                        RfidReader?.Dispose();
+                        RfidReader = new RFIDReader(data.Ip, data.Port, 0);
                         RfidReader.Connect();
                         workEventArgs.Result = "Connect Succeed";
                         LogHelper.LogWrite("Reader Connected");
@@ -482,6 +486,7 @@ namespace IxnoTec.Models
         {
             public string Type { get; set; }
             public string Ip { get; set; }
+            public uint Port { get; set; }
         }
 
         private void ConnectBackgroundWorker_ProgressChanged(object sender, ProgressChangedEventArgs progressEventArgs)
@@ -520,13 +525,14 @@ namespace IxnoTec.Models
                         RfidReader.Events.NotifyInventoryStopEvent = true;
                         RfidReader.Events.NotifyReaderExceptionEvent = true;
                         StartRfidReading();
+                        IsConnected = true;
                         ConnectStatus?.Invoke(ReaderName);
                     }
                     else if (connectEventArgs.Result.ToString().Equals("Disconnect Succeed"))
                     {
                         // The worker is no longer busy when this handler runs, so restarting it
-                        // with the reader's host name is accepted.
-                        Connect(RfidReader.HostName);
+                        // with the reader's host name and port is accepted.
+                        Connect(RfidReader.HostName, RfidReader.Port);
                     }
                     else if (connectEventArgs.Result.ToString().Equals("Force-Disconnect Succeed"))
                     {

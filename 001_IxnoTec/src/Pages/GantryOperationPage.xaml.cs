@@ -27,7 +27,13 @@ namespace IxnoTec.Pages
             _userSettings = _userSettingsManager.LoadSettings();
 
             MqttIsConnected = mqttServices.IsConnected;
-            mqttServices.ConnectionStateChanged += OnMqttConnectionStateChanged;
+            // The shared service holds the page only while it is shown.
+            Loaded += (s, e) =>
+            {
+                MqttIsConnected = mqttServices.IsConnected;
+                mqttServices.ConnectionStateChanged += OnMqttConnectionStateChanged;
+            };
+            Unloaded += (s, e) => mqttServices.ConnectionStateChanged -= OnMqttConnectionStateChanged;
 
             CheckAdmin();
         }

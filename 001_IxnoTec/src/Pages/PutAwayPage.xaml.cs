@@ -38,12 +38,12 @@ namespace IxnoTec.Pages
             Unloaded += PickingPage_Unloaded;
 
             // Handle request back
-            if (this.DataContext is PickingViewModel viewModel)
+            if (this.DataContext is PickingViewModel pickingViewModel)
             {
                 // GoBack is guarded because the page may not be hosted in a navigation frame when
                 // the view model raises the request; without the check the handler would throw on
                 // a null NavigationService.
-                viewModel.RequestNavigateBack += () =>
+                pickingViewModel.RequestNavigateBack += () =>
                 {
                     if (this.NavigationService != null)
                     {
@@ -218,9 +218,14 @@ namespace IxnoTec.Pages
 
         private async void Submit_Picking_Clicked(object sender, MouseButtonEventArgs e)
         {
-            // Unlike the other handlers this one has no try/catch, so an exception here escapes
-            // the async void handler unhandled.
-            await viewModel.UploadData();
+            try
+            {
+                await viewModel.UploadData();
+            }
+            catch (System.Exception ex)
+            {
+                ex.ShowError();
+            }
         }
 
         // Helpers
@@ -235,7 +240,14 @@ namespace IxnoTec.Pages
 
             // Switching mode clears the scanned list, since picks gathered under the other mode's
             // order limit no longer apply.
-            await viewModel.ClearAll(true);
+            try
+            {
+                await viewModel.ClearAll(true);
+            }
+            catch (System.Exception ex)
+            {
+                ex.ShowError();
+            }
         }
     }
 }

@@ -47,16 +47,15 @@ namespace IxnoTec.Pages
             DataContext = viewModel;
 
             // Loaded can fire again when the page is shown again, so the connection states are
-            // refreshed every time.
+            // refreshed and the handler the unload removed is attached every time.
             this.Loaded += (s, e) =>
             {
+                viewModel.PropertyChanged += ViewModel_PropertyChanged;
                 viewModel.RefreshMqttState();
                 viewModel.RefreshInternetState();
             };
 
             this.Unloaded += ReceivingOrderDetailPage_Unloaded;
-
-            viewModel.PropertyChanged += ViewModel_PropertyChanged;
         }
 
         private void ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)

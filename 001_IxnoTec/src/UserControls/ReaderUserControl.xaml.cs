@@ -28,7 +28,7 @@ namespace IxnoTec.UserControls
     public partial class ReaderUserControl : UserControl
     {
         private ReaderUserControlViewModel _viewModel;
-        private AppSettings _appSettings;
+        private AppSettings _appSettings = new AppSettings();
         private Queue<List<TagModel>> PostQueue;
         private List<TagModel> LastQueue;
         private System.Timers.Timer postTimer;
@@ -143,7 +143,13 @@ namespace IxnoTec.UserControls
                         }
                         else
                         {
-                            PostQueue.Enqueue(tagList.Where(x => x.IsPostable).ToList());
+                            // Tags already in the running batch or a queued one are left out, so
+                            // a slow upload does not post them again.
+                            var newTags = tagList.Where(x => x.IsPostable && !LastQueue.Contains(x) && !PostQueue.Any(q => q.Contains(x))).ToList();
+                            if (newTags.Count > 0)
+                            {
+                                PostQueue.Enqueue(newTags);
+                            }
                         }
                     }
                     else
@@ -176,7 +182,7 @@ namespace IxnoTec.UserControls
                 }
 
                 PelvilixJsonGetPOSResp_V2 resp_V2 = await Services.SyncService.GetPosDetails_V2();
-                if (resp_V2.Success == false || resp_V2 == null || !resp_V2.Details.Any())
+                if (resp_V2 == null || resp_V2.Success == false || !resp_V2.Details.Any())
                 {
                     LogError(resp_V2?.Message?.ToString() ?? "Failed to get POS details");
                     return;
@@ -245,16 +251,19 @@ namespace IxnoTec.UserControls
                     foreach (var tag in tagList)
                     {
                         Log("Data Posted: " + tag.EPC);
-                        // Matching is by EPC against the live list. A tag cleared from the list
-                        // since the snapshot is skipped.
-                        TagModel? tg = _viewModel.TagList.FirstOrDefault(x => x.EPC == tag.EPC);
-                        if (tg != null)
+                        // Matching is by EPC against the live list, on the UI thread that adds to
+                        // it. A tag cleared from the list since the snapshot is skipped.
+                        Application.Current.Dispatcher.Invoke(() =>
                         {
-                            // PostedDate starts the HoldSec wait before the same EPC can be posted
-                            // again.
-                            tg.PostedDate = DateTime.Now;
-                            tg.IsPostable = false;
-                        }
+                            TagModel? tg = _viewModel.TagList.FirstOrDefault(x => x.EPC == tag.EPC);
+                            if (tg != null)
+                            {
+                                // PostedDate starts the HoldSec wait before the same EPC can be
+                                // posted again.
+                                tg.PostedDate = DateTime.Now;
+                                tg.IsPostable = false;
+                            }
+                        });
                     }
                 }
                 else
@@ -265,22 +274,28 @@ namespace IxnoTec.UserControls
                     LogError("Posting Failed!");
                 }
                 // LastQueue is the same list instance as tagList, so it is cleared only after the
-                // loop above.
-                LastQueue.Clear();
-
-                if (PostQueue.Count > 0)
+                // loop above. The timer tick reads both queues under the same lock.
+                lock (_viewModel.TagList)
                 {
-                    LastQueue = PostQueue.Dequeue();
-                    BackgroundWorker worker = new BackgroundWorker();
-                    worker.DoWork += new DoWorkEventHandler(UploadBackgroundWorker_DoWork);
-                    worker.RunWorkerAsync(LastQueue);
+                    LastQueue.Clear();
+
+                    if (PostQueue.Count > 0)
+                    {
+                        LastQueue = PostQueue.Dequeue();
+                        BackgroundWorker worker = new BackgroundWorker();
+                        worker.DoWork += new DoWorkEventHandler(UploadBackgroundWorker_DoWork);
+                        worker.RunWorkerAsync(LastQueue);
+                    }
                 }
             }
             else
             {
                 // Without a connection the batch is dropped from LastQueue. The tags stay postable
                 // and come back in a later snapshot.
-                LastQueue.Clear();
+                lock (_viewModel.TagList)
+                {
+                    LastQueue.Clear();
+                }
                 LogError("No Connection!");
             }
         }
@@ -407,7 +422,7 @@ namespace IxnoTec.UserControls
                 {
                     Application.Current.Dispatcher.Invoke(() =>
                     {
-                        var selectedReader = _viewModel.StationList.SelectMany(x => x.ReaderList).FirstOrDefault(r => r.ReaderName == model);
+                        var selectedReader = _viewModel.StationList.SelectMany(x => x.ReaderList).FirstOrDefault(r => r.ReaderName == model && r.IsConnected);
                         if (selectedReader != null)
                         {
                             selectedReader.IsConnected = true;
@@ -450,9 +465,9 @@ namespace IxnoTec.UserControls
                 TagModel tag = tags[i];
                 Application.Current.Dispatcher.Invoke(() =>
                 {
-                    // The reader is found by ReaderName and the antenna by AntennaId. A read with
-                    // no matching antenna is ignored.
-                    var antenna = _viewModel.StationList.SelectMany(x => x.ReaderList).FirstOrDefault(x => x.ReaderName == tag.READER).AntennaList.FirstOrDefault(x => x.AntennaId == tag.ANTENNA);
+                    // The reader is found by ReaderName and Station and the antenna by AntennaId. A
+                    // read with no matching reader or antenna is ignored.
+                    var antenna = _viewModel.StationList.SelectMany(x => x.ReaderList).FirstOrDefault(x => x.ReaderName == tag.READER && x.Station == tag.STATION)?.AntennaList.FirstOrDefault(x => x.AntennaId == tag.ANTENNA);
                     if (antenna != null)
                     {
                         var isValid = true;
@@ -612,15 +627,15 @@ namespace IxnoTec.UserControls
         }
 
         /// <summary>
-        /// Takes the first document of a_app_settings. If the read fails, the previous _appSettings
-        /// stays in use.
+        /// Takes the first document of a_app_settings. If the read fails or finds none, the previous
+        /// _appSettings, at first the defaults, stays in use.
         /// </summary>
         private void LoadSettings()
         {
             try
             {
                 var appSettingCollect = MongoService.database.GetCollection<AppSettings>("a_app_settings");
-                _appSettings = appSettingCollect.AsQueryable().FirstOrDefault();
+                _appSettings = appSettingCollect.AsQueryable().FirstOrDefault() ?? _appSettings;
             }
             catch (Exception ex)
             {
@@ -664,12 +679,12 @@ namespace IxnoTec.UserControls
         }
 
         /// <summary>
-        /// Runs every ten seconds. The isBusy lock stops a second timer tick from overlapping a
-        /// pass still inside the retry policy.
+        /// Runs every ten seconds. A timer tick that finds a pass still inside the retry policy
+        /// holding isBusy skips its turn instead of waiting.
         /// </summary>
         private void CheckRfidConnection()
         {
-            lock (isBusy)
+            if (Monitor.TryEnter(isBusy))
             {
                 try
                 {
@@ -764,18 +779,26 @@ namespace IxnoTec.UserControls
                 {
                     LogHelper.LogError(ex);
                 }
+                finally
+                {
+                    Monitor.Exit(isBusy);
+                }
             }
         }
 
         /// <summary>
         /// The connection timer stops first so a reconnect pass does not create new readers while
-        /// these are being disconnected.
+        /// these are being disconnected. The post, clear and auto mark sold timers stop with it, as
+        /// the control is not used again after a logout.
         /// </summary>
         public void Close()
         {
             try
             {
                 connectionTimer.Stop();
+                postTimer.Stop();
+                clearTimer.Stop();
+                autoMarkSoldTimer.Stop();
                 var readers = _viewModel.StationList.SelectMany(x => x.ReaderList).ToList();
                 foreach (var reader in readers)
                 {

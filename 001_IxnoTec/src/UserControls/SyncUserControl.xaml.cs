@@ -35,7 +35,7 @@ namespace IxnoTec.UserControls
         private readonly object lockObject;
         private DateTime? lastSyncDate;
         private DateTime? selectedDate;
-        private AppSettings _appSettings;
+        private AppSettings _appSettings = new AppSettings();
         private System.Timers.Timer clearTimer;
         private SyncUserControlViewModel _viewModel;
         public bool IsClosing = false;
@@ -62,7 +62,7 @@ namespace IxnoTec.UserControls
             StartSync();
         }
 
-        private async void LoginApi(bool showLog = false)
+        private async Task LoginApi(bool showLog = false)
         {
             try
             {
@@ -92,10 +92,10 @@ namespace IxnoTec.UserControls
             try
             {
                 // Login is retried only once the stored ValidTill has passed, and a failure is
-                // shown in the log.
+                // shown in the log. The pass waits for it, so it goes on with the new token.
                 if (_appSettings.ValidTill < DateTime.Now)
                 {
-                    LoginApi(true);
+                    LoginApi(true).Wait();
                 }
             }
             catch (Exception ex)
@@ -151,13 +151,16 @@ namespace IxnoTec.UserControls
             try
             {
                 // Cancelling the previous source makes its pending Task.Delay throw, which ends
-                // that loop. A loop already inside PerformServerSync finishes that pass first.
+                // that loop. A loop already inside PerformServerSync finishes that pass first and
+                // then ends at its delay.
                 if (ts != null)
                 {
                     // Cancel the task if it is stuck (ie. internet connection)
                     ts.Cancel();
                 }
                 ts = new CancellationTokenSource();
+                // Each loop keeps the token of its own start, so a restart cancels only the old one.
+                var token = ts.Token;
                 Task.Run(async () =>
                 {
                     while (true)
@@ -176,8 +179,8 @@ namespace IxnoTec.UserControls
                             Log("No internet connection");
                         }
                         //Delay until next interval
-                        await Task.Delay(_appSettings.SyncInterval*1000, ts.Token);
-                        if (ts.Token.IsCancellationRequested)
+                        await Task.Delay(_appSettings.SyncInterval*1000, token);
+                        if (token.IsCancellationRequested)
                         {
                             Log("Task canceled");
                         }
@@ -210,6 +213,7 @@ namespace IxnoTec.UserControls
                     GetPendingData();
                     Log("Getting data from cloud...");
                     DateTime? syncTime = null;
+                    DateTime syncStart;
                     if (_appSettings.AlwaysFullSync || !lastSyncDate.HasValue)
                     {
                         //full sync
@@ -218,8 +222,8 @@ namespace IxnoTec.UserControls
                         mgCollection.Indexes.CreateOne(new CreateIndexModel<SerialModel>(Builders<SerialModel>.IndexKeys.Ascending(x => x.Epc), new CreateIndexOptions { Unique = true }));
 
                         // The sync start time is captured here, before any download, and becomes
-                        // LastSync only if the serial download below is reached.
-                        lastSyncDate = DateTime.Now;
+                        // LastSync only if the serial download below completes.
+                        syncStart = DateTime.Now;
                     }
                     else
                     {
@@ -229,7 +233,7 @@ namespace IxnoTec.UserControls
                         {
                             syncTime = TimeZoneInfo.ConvertTime(syncTime.Value, TimeZoneInfo.FindSystemTimeZoneById("Singapore Standard Time"));
                         }
-                        lastSyncDate = DateTime.Now;
+                        syncStart = DateTime.Now;
                     }
 
                     //get readers
@@ -281,6 +285,7 @@ namespace IxnoTec.UserControls
                             DateTime? lastBatchTimestamp = null;
                             long lastIdOfBatch = 0;
                             bool allBatchesRetrieved = false;
+                            bool batchFailed = false;
                             List<SerialModel> serialModelLst = new List<SerialModel>();
                             IMongoCollection<SerialModel> mgCollection = MongoService.database.GetCollection<SerialModel>("a_item_serial");
                             while (!allBatchesRetrieved)
@@ -336,14 +341,15 @@ namespace IxnoTec.UserControls
                                         if (bulkOps.Any())
                                         {
                                             // Unordered bulk write, so one failing upsert does not
-                                            // stop the rest of the batch. The exception is only
-                                            // logged, and paging still moves past this batch.
+                                            // stop the rest of the batch. Paging still moves past
+                                            // this batch, but LastSync is then not advanced.
                                             mgCollection.BulkWrite(bulkOps, new BulkWriteOptions { IsOrdered = false });
                                         }
                                     }
                                     catch(Exception ex)
                                     {
                                         LogHelper.LogWrite(ex.Message);
+                                        batchFailed = true;
                                     }
                                     // An empty batch yields 0 and null here through LastOrDefault.
                                     lastIdOfBatch = serialInfo.Select(x => x.ItemSerialId).LastOrDefault();
@@ -353,6 +359,7 @@ namespace IxnoTec.UserControls
                                 {
                                     LogHelper.LogWrite($"Message: {serialInfoRes.Message}, StartId: {serialCountRes.StartId}, EndId: {serialCountRes.EndId}, Brands: {string.Join(", ", serialCountRes.ItemBrandIds)}, LastBatchTimestamp: {lastBatchTimestamp}");
                                     Log("Serial sync failed");
+                                    batchFailed = true;
                                     allBatchesRetrieved = true; //terminate if error encountered
                                     break;
                                 }
@@ -368,12 +375,16 @@ namespace IxnoTec.UserControls
                                 }
                             }
                             // Reloads settings so the save writes the stored values plus the new
-                            // LastSync, not the copy read at the start of this run.
-                            LoadSettings();
-                            selectedDate = null;
-                            _appSettings.LastSync = lastSyncDate;
-                            _viewModel.SyncTime = lastSyncDate;
-                            SaveSettings();
+                            // LastSync, not the copy read at the start of this run. After a failed
+                            // batch LastSync stays, so the next pass asks from the same date again.
+                            if (!batchFailed)
+                            {
+                                LoadSettings();
+                                selectedDate = null;
+                                _appSettings.LastSync = lastSyncDate = syncStart;
+                                _viewModel.SyncTime = lastSyncDate;
+                                SaveSettings();
+                            }
                         }
                     }
                     Application.Current.Dispatcher.Invoke(() =>
@@ -428,14 +439,11 @@ namespace IxnoTec.UserControls
                                 .WaitAndRetry(retryCount: 5, sleepDurationProvider: _ => TimeSpan.FromSeconds(3)); //delay 3 sec before trigger retry
 
                             var res = defaultPolicy.Execute(() => SyncService.UpdateItemSerialsMySql(_appSettings.ServerHost, _appSettings.ServerPort, batchedList, _appSettings.Token));
-                            // Local records are deleted only after the cloud accepts the batch. A
-                            // failed batch stays in the store for the next sync.
+                            // Local records are deleted only after the cloud accepts the batch, by
+                            // their ids. A failed batch stays in the store for the next sync.
                             if (res.Success)
                             {
-                                soldSerialCollection.DeleteMany(Builders<MarkSoldSerialModel>.Filter.And(
-                                    Builders<MarkSoldSerialModel>.Filter.In(x => x.ItemMasterCode, batchedList.Select(b => b.ItemMasterCode)),
-                                    Builders<MarkSoldSerialModel>.Filter.In(x => x.CreatedDate, batchedList.Select(b => b.CreatedDate))
-                                ));
+                                soldSerialCollection.DeleteMany(Builders<MarkSoldSerialModel>.Filter.In(x => x.Id, batchedList.Select(b => b.Id)));
                                 var percentage = (((float)i + 1) / (float)noOfBatches * 100f).ToString("0.00");
                                 Log($"Sold serial local sync completion percentage: {percentage}%");
                             }
@@ -456,9 +464,7 @@ namespace IxnoTec.UserControls
                             var res = defaultPolicy.Execute(() => SyncService.UpdateAntiTheftLogMySql(_appSettings.ServerHost, _appSettings.ServerPort, batchedList, _appSettings.Token));
                             if (res.Success)
                             {
-                                antiTheftLogCollection.DeleteMany(Builders<AntiTheftLogModel>.Filter.And(
-                                    Builders<AntiTheftLogModel>.Filter.In(x => x.CreatedDate, batchedList.Select(b => b.CreatedDate))
-                                ));
+                                antiTheftLogCollection.DeleteMany(Builders<AntiTheftLogModel>.Filter.In(x => x.Id, batchedList.Select(b => b.Id)));
                                 var percentage = (((float)i + 1) / (float)noOfBatches * 100f).ToString("0.00");
                                 Log($"Anti-theft local sync completion percentage: {percentage}%");
                             }
@@ -510,9 +516,9 @@ namespace IxnoTec.UserControls
             try
             {
                 IMongoCollection<AppSettings> mgCollection = MongoService.database.GetCollection<AppSettings>("a_app_settings");
-                // Only the first settings document is used. If the collection is empty,
-                // _appSettings becomes null.
-                _appSettings = mgCollection.AsQueryable().FirstOrDefault();
+                // Only the first settings document is used. If the collection is empty, the
+                // previous _appSettings, at first the defaults, stays in use.
+                _appSettings = mgCollection.AsQueryable().FirstOrDefault() ?? _appSettings;
             }
             catch (Exception ex)
             {
@@ -539,9 +545,8 @@ namespace IxnoTec.UserControls
                 }
                 else
                 {
-                    // With no stored document, a fresh default AppSettings replaces the in-memory
-                    // values and is inserted.
-                    _appSettings = new AppSettings();
+                    // With no stored document, the in-memory values are inserted.
+                    _appSettings ??= new AppSettings();
                     mgCollection.InsertOne(_appSettings);
                 }
             }
@@ -566,8 +571,10 @@ namespace IxnoTec.UserControls
         }
 
         public void Close() {
-            // The sync loop reads this flag and exits before starting another pass.
+            // The sync loop reads this flag and exits before starting another pass. The control is
+            // not used again after a logout, so its clear timer stops too.
             IsClosing = true;
+            clearTimer.Stop();
         }
     }
 }

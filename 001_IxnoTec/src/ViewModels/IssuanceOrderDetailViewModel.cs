@@ -471,9 +471,11 @@ namespace IxnoTec.ViewModels
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ViewHelper.ShowError(ex);
+                // StopScanning shows the error and stops there, so no scanned EPC is processed
+                // with only part of the pallets looked up.
+                throw;
             }
         }
 

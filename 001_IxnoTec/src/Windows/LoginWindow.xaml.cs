@@ -300,7 +300,7 @@ namespace IxnoTec.Windows
             }
             else
             {
-                _appSettings = new AppSettings();
+                _appSettings ??= new AppSettings();
                 collection.InsertOne(_appSettings);
             }
         }

@@ -25,7 +25,7 @@ namespace IxnoTec.Windows
     public partial class MainWindow : Window
     {
         private readonly MainViewModel _viewModel;
-        private AppSettings? _appSettings;
+        private AppSettings? _appSettings = new AppSettings();
         private SettingsManager<ApiSettings> _apiSettingsManager;
         private ApiSettings _apiSettings;
         TaskbarIcon tb;
@@ -194,9 +194,10 @@ namespace IxnoTec.Windows
         
         private async void updateBtn_Click(object sender, RoutedEventArgs e)
         {
+            SpinnerWindow? spinnerWindow = null;
             try
             {
-                var spinnerWindow = new SpinnerWindow("Please wait...");
+                spinnerWindow = new SpinnerWindow("Please wait...");
                 spinnerWindow.Show();
                 var apiResponse = await SyncService.GetVersion(_appSettings.Token);
                 spinnerWindow.Close();
@@ -227,17 +228,20 @@ namespace IxnoTec.Windows
             catch (Exception ex)
             {
                 LogHelper.LogError(ex);
+                if (spinnerWindow?.IsVisible == true)
+                {
+                    spinnerWindow.Close();
+                }
             }
         }
         private void InstallUpdate()
         {
+            string zipFilePath = @"C:\Temp\update.zip";
+            string extractPath = @"C:\inetpub\wwwroot\StandardIMS_API";
+            string backupFolderPath = @"C:\inetpub\wwwroot\Backup_" + DateTime.Now.ToString("yyyyMMdd");
             try
             {
                 StopAppPool();
-
-                string zipFilePath = @"C:\Temp\update.zip";
-                string extractPath = @"C:\inetpub\wwwroot\StandardIMS_API";
-                string backupFolderPath = @"C:\inetpub\wwwroot\Backup_" + DateTime.Now.ToString("yyyyMMdd");
 
                 if (Directory.Exists(extractPath))
                 {
@@ -252,12 +256,20 @@ namespace IxnoTec.Windows
                 ZipFile.ExtractToDirectory(zipFilePath, extractPath);
 
                 File.Delete(zipFilePath);
-
-                StartAppPool();
             }
             catch (Exception ex)
             {
                 LogHelper.LogError(ex);
+                // A failed update puts the backed-up site back, so the old API runs again.
+                if (Directory.Exists(backupFolderPath))
+                {
+                    DirectoryUtils.Copy(backupFolderPath, extractPath);
+                }
+                MaterialMessageBox.ShowError("Failed to install the update. Please try again later.", "Update Error", false);
+            }
+            finally
+            {
+                StartAppPool();
             }
         }
         public void StopAppPool()
@@ -270,6 +282,8 @@ namespace IxnoTec.Windows
                     if (appPool != null && appPool.State != ObjectState.Stopped)
                     {
                         appPool.Stop();
+                        // Stop can return while the pool is still stopping and holding the site's files.
+                        SpinWait.SpinUntil(() => appPool.State == ObjectState.Stopped, TimeSpan.FromSeconds(30));
                     }
                 }
             }
@@ -334,7 +348,8 @@ namespace IxnoTec.Windows
             try
             {
                 var collection = MongoService.database.GetCollection<AppSettings>("a_app_settings");
-                _appSettings = collection.AsQueryable().FirstOrDefault();
+                // With no stored document the previous settings, at first the defaults, stay.
+                _appSettings = collection.AsQueryable().FirstOrDefault() ?? _appSettings;
                 _apiSettingsManager = new SettingsManager<ApiSettings>(@"C:\inetpub\wwwroot\StandardIMS_API\appsettings.json");
                 _apiSettings = _apiSettingsManager.LoadSettings();
             }
@@ -357,7 +372,7 @@ namespace IxnoTec.Windows
                 }
                 else
                 {
-                    _appSettings = new AppSettings();
+                    _appSettings ??= new AppSettings();
                     collection.InsertOne(_appSettings);
                 }
             }

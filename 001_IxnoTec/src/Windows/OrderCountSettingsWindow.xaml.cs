@@ -47,9 +47,9 @@ namespace IxnoTec.Windows
             // Validate and clean up the input
             int value = ParseOrderCount(OrderCountTextBox.Text);
             // Rewriting the text fires TextChanged again, but the second pass finds the text
-            // already canonical, so it stops there. Example: "0005" becomes "5", "1500" becomes
-            // "999", and an empty box becomes "1".
-            if (value.ToString() != OrderCountTextBox.Text)
+            // already canonical, so it stops there. Example: "0005" becomes "5" and "1500" becomes
+            // "999". An empty box is left empty while a new count is typed; OK reads it as 1.
+            if (OrderCountTextBox.Text.Length > 0 && value.ToString() != OrderCountTextBox.Text)
             {
                 OrderCountTextBox.Text = value.ToString();
                 // Setting Text moves the caret to the start, so it is put back at the end for

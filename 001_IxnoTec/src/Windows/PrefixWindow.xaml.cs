@@ -32,8 +32,8 @@ namespace IxnoTec.Windows
         }
 
         /// <summary>
-        /// Any load failure is replaced by an empty default that is written back at once,
-        /// overwriting whatever was stored.
+        /// A missing or empty file is replaced by an empty default that is written at once. Any
+        /// other load failure is shown and leaves the stored file as it is.
         /// </summary>
         private void LoadPrefixes()
         {
@@ -56,11 +56,11 @@ namespace IxnoTec.Windows
                 settings = new TagPrefixSettings();
                 settingsManager.SaveSettings(settings);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // For other errors, create default settings
+                // For other errors, start from defaults without writing them over the stored file
                 settings = new TagPrefixSettings();
-                settingsManager.SaveSettings(settings);
+                IxnoTec.Helpers.ViewHelper.ShowError(ex);
             }
 
             // The list is shared with the ListView, so later edits change this same instance.

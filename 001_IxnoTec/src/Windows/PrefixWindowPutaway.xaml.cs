@@ -52,11 +52,12 @@ namespace IxnoTec.Windows
                 palletSettingsManager.SaveSettings(defaultSettings);
                 PalletPrefixes = defaultSettings.Prefixes ?? new List<string>();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // For any other exception, reset to default values
+                // For any other exception, start from default values without writing them over
+                // the stored file
                 var defaultSettings = new TagPrefixSettings();
-                palletSettingsManager.SaveSettings(defaultSettings);
+                IxnoTec.Helpers.ViewHelper.ShowError(ex);
                 PalletPrefixes = defaultSettings.Prefixes ?? new List<string>();
             }
 
@@ -83,11 +84,12 @@ namespace IxnoTec.Windows
                 rackSettingsManager.SaveSettings(defaultSettings);
                 RackPrefixes = defaultSettings.Prefixes ?? new List<string>();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // For any other exception, reset to default values
+                // For any other exception, start from default values without writing them over
+                // the stored file
                 var defaultSettings = new TagPrefixSettings();
-                rackSettingsManager.SaveSettings(defaultSettings);
+                IxnoTec.Helpers.ViewHelper.ShowError(ex);
                 RackPrefixes = defaultSettings.Prefixes ?? new List<string>();
             }
 

@@ -67,12 +67,13 @@ namespace IxnoTec.Windows
             {
                 var resp = SyncService.GetRfidStations(_userSettings.Token);
 
+                // StationList is static and shared by every instance of this window, so it is
+                // cleared even when the call fails or returns no stations; stations an earlier
+                // window loaded for another gate are never shown or saved as this gate's.
+                StationList.Clear();
+
                 if (resp.Success && resp.Stations.Count > 0)
                 {
-                    // StationList is static and shared by every instance of this window. If the
-                    // call fails or returns no stations, it is not cleared, and the prefix file is
-                    // still applied to what an earlier window loaded.
-                    StationList.Clear();
 
                     // Filter stations based on the selected value
                     var filteredStations = _selectedDockingGate == 0
@@ -136,8 +137,8 @@ namespace IxnoTec.Windows
                     OnPropertyChanged(nameof(StationList));
                 }
 
-                // This runs even when the server call fails or returns nothing. Its matches then
-                // depend on whatever StationList already holds.
+                // This runs even when the server call fails or returns nothing. It then finds no
+                // station to match.
                 LoadAntennaPrefixSettings();
             }
             catch (Exception ex)

@@ -39,10 +39,13 @@ namespace IxnoTec.Windows
                     modelTxtBlock.Text = "Model: ";
                     versionTxtBlock.Text = "Firmware Version: ";
                     connectBtn.Content = "Connect";
+                    ipTxtBox.IsEnabled = true;
+                    portIntegerUpDown.IsEnabled = true;
+                    readBtn.IsEnabled = false;
                 }
                 else
                 {
-                    rfidReader.Connect(ipTxtBox.Text);
+                    rfidReader.Connect(ipTxtBox.Text, (uint)portIntegerUpDown.Value);
                     Close();
                 }
                 

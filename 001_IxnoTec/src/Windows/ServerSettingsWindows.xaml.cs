@@ -1,3 +1,4 @@
+using IxnoTec.CustomMessageBox;
 using IxnoTec.Helpers;
 using IxnoTec.Models;
 using System;
@@ -98,10 +99,8 @@ namespace IxnoTec.Windows
                     uriBuilder = new UriBuilder(serverStr);
                     if (string.IsNullOrEmpty(portStr))
                     {
-                        if (uriBuilder.Scheme.Equals("https"))
-                            port = 443;
-                        else
-                            port = 80;
+                        // The address's own port, else 443 for https and 80 otherwise.
+                        port = uriBuilder.Port;
                     }
                     else
                         port = int.Parse(portStr);
@@ -113,6 +112,7 @@ namespace IxnoTec.Windows
             catch (Exception ex)
             {
                 LogHelper.LogError(ex);
+                MaterialMessageBox.ShowError("Please check the server address and port.", "Settings Error", false);
             }
         }
     }

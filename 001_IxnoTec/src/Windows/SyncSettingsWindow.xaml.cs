@@ -30,10 +30,11 @@ namespace IxnoTec.Windows
             // If either parse throws, the error is only logged and the window stays open.
             try
             {
-                // save sync settings
-                _syncSettings.BatchSize = int.Parse(this.batchIntegerUpDown.Text);
-                // If this parse throws, BatchSize has already been overwritten.
+                // save sync settings; both are parsed before either is written, so a bad value
+                // leaves the settings as they were.
+                var batchSize = int.Parse(this.batchIntegerUpDown.Text);
                 _syncSettings.SyncInterval = int.Parse(this.intervalIntegerUpDown.Text);
+                _syncSettings.BatchSize = batchSize;
                 _syncSettings.AlwaysFullSync = this.syncToggleSwitch.IsOn;
 
                 this.Close();
