@@ -140,19 +140,19 @@ namespace IxnoTec.Models
                         // Power is scaled by 100 to match the table. For example, Power 27 becomes
                         // 2700. If the last entry were 3000, Power 35 would become 3500 and be
                         // capped to 3000.
-                        var devltPower = antenna.Power * 100 > maxPower ? maxPower : antenna.Power * 100;
+                        var cappedPower = antenna.Power * 100 > maxPower ? maxPower : antenna.Power * 100;
 
                         // A power between or below the table's entries takes the nearest lower
                         // entry, or the first one.
-                        var currentPowerIndex = Math.Max(0, Array.FindLastIndex(RfidReader.ReaderCapabilities.TransmitPowerLevelValues, x => x <= devltPower));
+                        var currentPowerIndex = Math.Max(0, Array.FindLastIndex(RfidReader.ReaderCapabilities.TransmitPowerLevelValues, x => x <= cappedPower));
                         currentConfig.TransmitPowerIndex = (ushort)currentPowerIndex;
 
-                        currentConfig.TransmitFrequencyIndex = (ushort)1;
-                        currentConfig.ReceiveSensitivityIndex = (ushort)0;
+                        currentConfig.TransmitFrequencyIndex = 1;
+                        currentConfig.ReceiveSensitivityIndex = 0;
                         
                         singulationControl.Session = SESSION.SESSION_S0;
 
-                        rfMode.Tari = (uint)0;
+                        rfMode.Tari = 0;
                         // Mode is used directly as an index into the reader's RF mode table.
                         rfMode.TableIndex = (uint)antenna.Mode;
 

@@ -191,17 +191,17 @@ namespace IxnoTec.UserControls
                 // One POS update is sent per PosId. StoreCode comes from the first detail of that
                 // group.
                 var groupedResult = resp_V2.Details.ToList().GroupBy(x => x.PosId);
-                foreach (var posId in groupedResult)
+                foreach (var posGroup in groupedResult)
                 {
                     var posUpdate = new PelvilixJsonPOSUpdate
                     {
-                        StoreCode = posId.FirstOrDefault().StoreCode,
-                        POSId = posId.Key,
+                        StoreCode = posGroup.FirstOrDefault().StoreCode,
+                        POSId = posGroup.Key,
                         IsReturn = false,
                         RefNo = DateTime.Now.ToString("yyyyMMdd"),
                         SalesDate = DateTime.Now.ToString("yyyyMMdd"),
                         SalesTime = DateTime.Now.ToString("HH:mm:ss"),
-                        Details = posId.Select(posDetail => new POSUpdateDetails
+                        Details = posGroup.Select(posDetail => new POSUpdateDetails
                         {
                             ItemCode = posDetail.ItemCode,
                             Quantity = posDetail.Quantity,
@@ -571,19 +571,19 @@ namespace IxnoTec.UserControls
                             if (station != null)
                             {
                                 //first task: stop all reader
-                                foreach (var devices in station.ReaderList)
+                                foreach (var reader in station.ReaderList)
                                 {
-                                    devices.StopRfidReading();
+                                    reader.StopRfidReading();
                                 }
                                 //then set antenna for all reader
-                                foreach (var devices in station.ReaderList)
+                                foreach (var reader in station.ReaderList)
                                 {
-                                    devices.AntennaList = asw.TransmitData;
+                                    reader.AntennaList = asw.TransmitData;
                                 }
                                 //then start reading
-                                foreach (var devices in station.ReaderList)
+                                foreach (var reader in station.ReaderList)
                                 {
-                                    devices.StartRfidReading();
+                                    reader.StartRfidReading();
                                 }
                             }
                         }

@@ -345,7 +345,7 @@ namespace IxnoTec.Windows
                     {
                         _viewModel.Antennas.FirstOrDefault(x => x.AntennaId == SelectedItem.AntennaId).Power = defaultPower;
 
-                        powerIntegrationUpDown.Value = (decimal)defaultPower;
+                        powerIntegrationUpDown.Value = defaultPower;
                     }
                 }
             }

@@ -98,19 +98,19 @@ namespace IxnoTec.Windows
                                 IPAddress = reader.IPAddress,
                                 IsConnected = true,
                             };
-                            foreach (var item2 in reader.Configs)
+                            foreach (var antenna in reader.Configs)
                             {
                                 // Every antenna starts with an empty prefix. IsPallet comes from
                                 // the station name, so ReachTruck antennas start as pallets. The
                                 // prefix and temp files can override both.
                                 var antConfig = new AntennaConfig()
                                 {
-                                    AntennaId = (ushort)item2.AntNo,
-                                    Power = item2.Power,
-                                    IsEnabled = item2.Enable,
-                                    TagCount = (int)item2.SeenCount,
-                                    Rssi = (int)item2.RSSI,
-                                    HoldSec = (int)item2.TagHoldSecond,
+                                    AntennaId = (ushort)antenna.AntNo,
+                                    Power = antenna.Power,
+                                    IsEnabled = antenna.Enable,
+                                    TagCount = (int)antenna.SeenCount,
+                                    Rssi = (int)antenna.RSSI,
+                                    HoldSec = (int)antenna.TagHoldSecond,
                                     CanModify = true,
                                     PrefixFilter = "",
                                     IsPallet = item.StationName.Contains("ReachTruck")
@@ -154,12 +154,12 @@ namespace IxnoTec.Windows
                 if (File.Exists(TEMP_CONFIG_FILE))
                 {
                     string json = File.ReadAllText(TEMP_CONFIG_FILE); 
-                    var j = JsonSerializer.Deserialize<List<TempReaderConfig>>(json);
+                    var tempConfigs = JsonSerializer.Deserialize<List<TempReaderConfig>>(json);
                     // An empty array or a JSON null leaves IsTemporary false, as if no file
                     // existed.
-                    if (j != null && j.Any())
+                    if (tempConfigs != null && tempConfigs.Any())
                     {
-                        foreach (var tempConfig in j)
+                        foreach (var tempConfig in tempConfigs)
                         {
                             // A malformed entry, such as one with a null reader list, throws
                             // inside ApplySettings. The catch below then skips the remaining
@@ -201,18 +201,18 @@ namespace IxnoTec.Windows
                             IPAddress = reader.IPAddress,
                             AntennaSettings = new List<TempAntennaSettings>()
                         };
-                        foreach (var item2 in reader.AntennaList)
+                        foreach (var antenna in reader.AntennaList)
                         {
                             var antConfig = new TempAntennaSettings()
                             {
-                                AntennaId = item2.AntennaId,
-                                IsEnabled = item2.IsEnabled,
-                                Power = item2.Power,
-                                Rssi = item2.Rssi,
-                                TagCount = item2.TagCount,
-                                HoldSec = item2.HoldSec,
-                                PrefixFilter = item2.PrefixFilter,
-                                IsPallet = item2.IsPallet
+                                AntennaId = antenna.AntennaId,
+                                IsEnabled = antenna.IsEnabled,
+                                Power = antenna.Power,
+                                Rssi = antenna.Rssi,
+                                TagCount = antenna.TagCount,
+                                HoldSec = antenna.HoldSec,
+                                PrefixFilter = antenna.PrefixFilter,
+                                IsPallet = antenna.IsPallet
                             };
 
                             r.AntennaSettings.Add(antConfig);
