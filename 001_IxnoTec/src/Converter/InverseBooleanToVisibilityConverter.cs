@@ -10,13 +10,13 @@ namespace IxnoTec.Converter
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // A null or non-bool value counts as false and gives Visible.
-            return value is bool && (bool)value ? Visibility.Collapsed : Visibility.Visible;
+            return value is bool flag && flag ? Visibility.Collapsed : Visibility.Visible;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // Both Hidden and Collapsed map back to true. A non-Visibility value gives false.
-            return value is Visibility && (Visibility)value != Visibility.Visible;
+            return value is Visibility visibility && visibility != Visibility.Visible;
         }
     }
 }

@@ -13,19 +13,18 @@ namespace IxnoTec.Converter
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // A new brush is created on every call. The initial black is always overwritten below.
-            SolidColorBrush color = new();
-            color.Color = Color.FromRgb(0, 0, 0);
+            SolidColorBrush brush = new();
+            brush.Color = Color.FromRgb(0, 0, 0);
             // Throws when value is null or not a bool.
-            var boolVal = (bool)value;
-            if (!boolVal)
+            if (!(bool)value)
             {
-                color.Color = Color.FromRgb(0xff, 0x00, 0x00);
+                brush.Color = Color.FromRgb(0xff, 0x00, 0x00);
             }
             else
             {
-                color.Color = Color.FromRgb(0x00, 0xff, 0x00);
+                brush.Color = Color.FromRgb(0x00, 0xff, 0x00);
             }
-            return color;
+            return brush;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -19,13 +19,13 @@ namespace IxnoTec.Helpers
                 // BaseDirectory ends in a directory separator, so plain concatenation forms the
                 // path. The backslash in the folder name ties the layout to Windows.
                 string finalPath = AppContext.BaseDirectory + filename;
-                FileInfo file1 = new FileInfo(finalPath);
-                DirectoryInfo file2 = new DirectoryInfo(file1.DirectoryName);
+                FileInfo file = new FileInfo(finalPath);
+                DirectoryInfo dir = new DirectoryInfo(file.DirectoryName);
                 // The folder is created on first use of the day or after deletion. Append mode
                 // then creates the file if it is missing.
-                if (!file2.Exists)
+                if (!dir.Exists)
                 {
-                    file2.Create();
+                    dir.Create();
                 }
                 using (FileStream fs = new FileStream(finalPath, FileMode.Append))
                 {
@@ -53,11 +53,11 @@ namespace IxnoTec.Helpers
             {
                 string filename = @"General Logs\" + "Log-" + DateTime.Today.ToString("dd-MM-yyyy") + ".txt";
                 string finalPath = AppContext.BaseDirectory + filename;
-                FileInfo file1 = new FileInfo(finalPath);
-                DirectoryInfo file2 = new DirectoryInfo(file1.DirectoryName);
-                if (!file2.Exists)
+                FileInfo file = new FileInfo(finalPath);
+                DirectoryInfo dir = new DirectoryInfo(file.DirectoryName);
+                if (!dir.Exists)
                 {
-                    file2.Create();
+                    dir.Create();
                 }
                 using (FileStream fs = new FileStream(finalPath, FileMode.Append))
                 {
@@ -114,11 +114,11 @@ namespace IxnoTec.Helpers
             {
                 string filename = @"Integration Logs\" + "Log-" + DateTime.Today.ToString("dd-MM-yyyy") + ".txt";
                 string finalPath = AppContext.BaseDirectory + filename;
-                FileInfo file1 = new FileInfo(finalPath);
-                DirectoryInfo file2 = new DirectoryInfo(file1.DirectoryName);
-                if (!file2.Exists)
+                FileInfo file = new FileInfo(finalPath);
+                DirectoryInfo dir = new DirectoryInfo(file.DirectoryName);
+                if (!dir.Exists)
                 {
-                    file2.Create();
+                    dir.Create();
                 }
                 using (FileStream fs = new FileStream(finalPath, FileMode.Append))
                 {

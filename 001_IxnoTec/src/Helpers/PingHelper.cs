@@ -12,19 +12,13 @@ namespace IxnoTec.Helpers
         /// </summary>
         public static bool PingHost(string hostUri, int portNumber)
         {
-            bool pingable = false;
             try
             {
                 using (TcpClient client = new TcpClient())
                 {
                     // Wait returns false on timeout. A refused or failed connection throws from
                     // Wait and is caught below as false.
-                    if (client.ConnectAsync(hostUri, portNumber).Wait(2000))
-                    {
-                        // connected
-                        pingable = true;
-                    }
-                    return pingable;
+                    return client.ConnectAsync(hostUri, portNumber).Wait(2000);
                 }
             }
             catch (Exception)

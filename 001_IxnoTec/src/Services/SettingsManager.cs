@@ -19,10 +19,9 @@ namespace IxnoTec.Services
 
         private string GetLocalFilePath(string fileName)
         {
-            // ApplicationData is the roaming folder, not LocalApplicationData, despite the
-            // variable name.
-            var localAppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            return Path.Combine(localAppDataPath, fileName);
+            // ApplicationData is the roaming folder, not LocalApplicationData.
+            var appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            return Path.Combine(appDataPath, fileName);
         }
 
         public T LoadSettings()

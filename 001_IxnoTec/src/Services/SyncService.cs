@@ -296,7 +296,7 @@ namespace IxnoTec.Services
 
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
-                    resp = System.Text.Json.JsonSerializer.Deserialize<JsonSerialSoldInfoResponse>(response.Content, new JsonSerializerOptions
+                    resp = JsonSerializer.Deserialize<JsonSerialSoldInfoResponse>(response.Content, new JsonSerializerOptions
                     { PropertyNameCaseInsensitive = true });
                 }
                 else
@@ -370,7 +370,7 @@ namespace IxnoTec.Services
         /// Posts to a host chosen by the caller instead of the shared client's base address; the
         /// method also logs both the request and the response.
         /// </summary>
-        public static JsonPostingResponse UpdateItemSerialsMySql(string apiRoute,int port,List<MarkSoldSerialModel> serials, string token)
+        public static JsonPostingResponse UpdateItemSerialsMySql(string host,int port,List<MarkSoldSerialModel> serials, string token)
         {
 
             var resp = new JsonPostingResponse();
@@ -380,7 +380,7 @@ namespace IxnoTec.Services
 
                 var builder = new UriBuilder
                 {
-                    Host = apiRoute,
+                    Host = host,
                     Port = port,
                 };
 
@@ -402,7 +402,7 @@ namespace IxnoTec.Services
                         Qty = x.Qty,
                         CreatedDate = x.CreatedDate.Value,
                         PosId = x.PosId
-                    }).ToList<JsonSerialInfo>()
+                    }).ToList()
                 };
 
                 request.AddJsonBody(reqInput);
@@ -682,7 +682,7 @@ namespace IxnoTec.Services
         /// Reuses the serial DTO for alarm logs: the store code goes to WarehouseCode, the reader
         /// to PosId, and the alarm flag to Remark as the text True or False.
         /// </summary>
-        public static JsonPostingResponse UpdateAntiTheftLogMySql(string apiRoute, int port, List<AntiTheftLogModel> serials, string token)
+        public static JsonPostingResponse UpdateAntiTheftLogMySql(string host, int port, List<AntiTheftLogModel> logs, string token)
         {
 
             var resp = new JsonPostingResponse();
@@ -691,7 +691,7 @@ namespace IxnoTec.Services
             {
                 var builder = new UriBuilder
                 {
-                    Host = apiRoute,
+                    Host = host,
                     Port = port,
                 };
 
@@ -704,14 +704,14 @@ namespace IxnoTec.Services
 
                 var reqInput = new JsonPosting
                 {
-                    Serials = serials.Select(x => new JsonSerialInfo
+                    Serials = logs.Select(x => new JsonSerialInfo
                     {
                         Epc = x.Epc,
                         WarehouseCode = x.StoreCode,
                         PosId = x.ReaderIdentifier,
                         Remark = x.IsAlarmTriggered.ToString(),
                         CreatedDate = x.CreatedDate,
-                    }).ToList<JsonSerialInfo>()
+                    }).ToList()
                 };
 
                 request.AddJsonBody(reqInput);

@@ -190,9 +190,7 @@ namespace IxnoTec.Windows
             {
                 MaxTimeout = -1
             };
-            var restClient = new RestClient(options);
-
-            SyncService.RestClient = restClient;
+            SyncService.RestClient = new RestClient(options);
 
             SpinnerWindow spinnerWindow = new SpinnerWindow("Please wait...");
             spinnerWindow.Show();
@@ -216,7 +214,6 @@ namespace IxnoTec.Windows
                 _appSettings.ApiUpdateUrl = resp.AuthHeader.ApiLink;
                 _appSettings.ServerHost = host;
                 _appSettings.ServerPort = port;
-                _appSettings.AutoLogin = true;
                 SaveSettings();
 
                 if(_appSettings.Version != System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString().Replace(".", ""))
@@ -254,7 +251,7 @@ namespace IxnoTec.Windows
             {
                 ServerSettingsWindows serverSettingsWindows = new ServerSettingsWindows(_appSettings);
                 serverSettingsWindows.ShowDialog();
-                _appSettings = serverSettingsWindows._userSettings;
+                _appSettings = serverSettingsWindows._appSettings;
                 SaveSettings();
             }
             catch (Exception ex)

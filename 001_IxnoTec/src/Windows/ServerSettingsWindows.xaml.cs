@@ -13,14 +13,14 @@ namespace IxnoTec.Windows
     /// </summary>
     public partial class ServerSettingsWindows : Window
     {
-        public AppSettings _userSettings;
-        public ServerSettingsWindows(AppSettings userSettings)
+        public AppSettings _appSettings;
+        public ServerSettingsWindows(AppSettings appSettings)
         {
             InitializeComponent();
-            _userSettings = userSettings;
+            _appSettings = appSettings;
 
-            serverTxtBox.Text = userSettings.ServerHost;
-            portTxtBox.Text = userSettings.ServerPort.ToString();
+            serverTxtBox.Text = appSettings.ServerHost;
+            portTxtBox.Text = appSettings.ServerPort.ToString();
         }
 
         private void serverTxtBlock_MouseDown(object sender, MouseButtonEventArgs e)
@@ -105,8 +105,8 @@ namespace IxnoTec.Windows
                     else
                         port = int.Parse(portStr);
                 }
-                _userSettings.ServerHost = uriBuilder != null ? uriBuilder.Host : "";
-                _userSettings.ServerPort = port;
+                _appSettings.ServerHost = uriBuilder != null ? uriBuilder.Host : "";
+                _appSettings.ServerPort = port;
                 Close();
             }
             catch (Exception ex)
