@@ -21,7 +21,7 @@ namespace IxnoTec.Converters
         {
             // The bound int is only a trigger and its value is never read; the colour depends on
             // the view model passed as the converter parameter.
-            if (value is int pendingCount)
+            if (value is int)
             {
                 // 檢查 parameter 是否為 ReceivingOrderDetailViewModel
                 if (parameter is ReceivingOrderDetailViewModel viewModel)

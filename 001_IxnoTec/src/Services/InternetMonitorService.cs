@@ -74,13 +74,13 @@ namespace IxnoTec.Services
             {
                 if (string.IsNullOrEmpty(_serverHost)) return;
                 
-                string baseUrl = _serverPort == 443 ? "https" : "http";
-                string url = $"{baseUrl}://{_serverHost}:{_serverPort}/";
+                string scheme = _serverPort == 443 ? "https" : "http";
+                string url = $"{scheme}://{_serverHost}:{_serverPort}/";
                 
                 using (var cts = new System.Threading.CancellationTokenSource(timeoutMs))
                 using (var client = new HttpClient())
                 {
-                    var response = await client.GetAsync(url, cts.Token);
+                    await client.GetAsync(url, cts.Token);
                     UpdateConnectionState(true); // Any response means connected
                 }
             }

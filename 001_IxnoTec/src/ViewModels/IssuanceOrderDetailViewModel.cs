@@ -114,7 +114,7 @@ namespace IxnoTec.ViewModels
             internetMonitorService = InternetMonitorService.Instance;
             internetMonitorService.ConnectionStateChanged += OnInternetConnectionStateChanged;
             IsServerConnected = internetMonitorService.IsConnected;
-            InitializeConnectionMonitoring();
+            InitializeTimers();
 
             MqttIsConnected = mqttServices.IsConnected;
             mqttServices.ConnectionStateChanged += OnMqttConnectionStateChanged;
@@ -221,7 +221,7 @@ namespace IxnoTec.ViewModels
         /// Timers are created on the thread pool. The tag reset timer is only started by
         /// StartScanning, while the clock timer ticks every second from here on.
         /// </summary>
-        private void InitializeConnectionMonitoring()
+        private void InitializeTimers()
         {
             Task.Run(() =>
             {
@@ -361,8 +361,7 @@ namespace IxnoTec.ViewModels
             LoadingWindow loadingWindow = null;
             try
             {
-                string loadMessage = "Retrieving serials...";
-                loadingWindow = new LoadingWindow("Processing", loadMessage, 0);
+                loadingWindow = new LoadingWindow("Processing", "Retrieving serials...", 0);
 
                 // Start the processing task
                 var processingTask = Task.Run(async () =>
@@ -373,7 +372,7 @@ namespace IxnoTec.ViewModels
                         mqttServices.MessageReceived -= ScannedSerialReceived;
                         await RunOnUiThread(() => IsScanning = false);
                         _startScanTime = DateTime.MinValue;
-                        // Optional: Small delay before processing
+                        // Small delay before processing
                         await Task.Delay(200);
 
                         if (tagResetTimer != null && tagResetTimer.Enabled)
@@ -383,7 +382,7 @@ namespace IxnoTec.ViewModels
 
                         // The hold clocks are cleared before processing, so the next scan starts
                         // every tag's hold time from zero.
-                        ResetTagCountsIfNeeded();
+                        ResetTagFirstSeenTimes();
                         // The order matters here. GetPalletDetails fills TempQueriedItems and adds
                         // unmatched EPCs to TempInvalidList. ProcessValidTag then reads that new
                         // TempQueriedItems and adds to TempInvalidList too. Only after both does
@@ -690,18 +689,18 @@ namespace IxnoTec.ViewModels
                         {
                             foreach (var item in respDo.InvalidEpcs)
                             {
-                                var invalidItems = new JsonSerial
+                                var invalidItem = new JsonSerial
                                 {
                                     EpcNo = item.EncodedEpc,
                                     SerialNo = item.Serial,
                                     Status = "In Delivery Order: " + item.DeliveryRefNo //just in case, default shldnt show status
                                 };
 
-                                if (!InvalidScannedItems.Any(i => i.EpcNo == invalidItems.EpcNo) &&
-                                       !ObservableInvalidScannedItems.Any(i => i.EpcNo == invalidItems.EpcNo))
+                                if (!InvalidScannedItems.Any(i => i.EpcNo == invalidItem.EpcNo) &&
+                                       !ObservableInvalidScannedItems.Any(i => i.EpcNo == invalidItem.EpcNo))
                                 {
-                                    InvalidScannedItems.Add(invalidItems);
-                                    ObservableInvalidScannedItems.Add(invalidItems);
+                                    InvalidScannedItems.Add(invalidItem);
+                                    ObservableInvalidScannedItems.Add(invalidItem);
                                 }
 
                             }
@@ -842,11 +841,11 @@ namespace IxnoTec.ViewModels
         }
 
         /// <summary>
-        /// Always clears every first-seen time, whatever the name says. After this, each tag must
-        /// wait its full hold time again before it is accepted. It is called at stop, on
-        /// ClearInvalid and every 3 minutes while scanning.
+        /// Clears every first-seen time. After this, each tag must wait its full hold time again
+        /// before it is accepted. It is called at stop, on ClearInvalid and every 3 minutes while
+        /// scanning.
         /// </summary>
-        private void ResetTagCountsIfNeeded()
+        private void ResetTagFirstSeenTimes()
         {
             lock (tagListLock)
             {
@@ -867,7 +866,7 @@ namespace IxnoTec.ViewModels
                 {
                     lock (tagListLock)
                     {
-                        ResetTagCountsIfNeeded();
+                        ResetTagFirstSeenTimes();
 
                         InvalidScannedItems.Clear();
                         ObservableInvalidScannedItems.Clear();
@@ -995,8 +994,7 @@ namespace IxnoTec.ViewModels
             try
             {
                 // Show a loading window while executing
-                string loadMessage = "Loading...";
-                loadingWindow = new LoadingWindow("Fetching Order", loadMessage, 0);
+                loadingWindow = new LoadingWindow("Fetching Order", "Loading...", 0);
 
                 var task = Task.Run(async () =>
                 {
@@ -1081,7 +1079,7 @@ namespace IxnoTec.ViewModels
         {
             try
             {
-                var filterWindow = new ReaderFilterWindow(dockingGate);
+                new ReaderFilterWindow(dockingGate);
 
                 // Check if StationList is populated
                 if (ReaderFilterWindow.StationList == null || !ReaderFilterWindow.StationList.Any())
@@ -1168,9 +1166,9 @@ namespace IxnoTec.ViewModels
 
                     if (response.Success)
                     {
-                        var response1 = await SyncService.UpdateDeliveryOrderBySerials(_userSettings.Token, submitList);
+                        var orderResponse = await SyncService.UpdateDeliveryOrderBySerials(_userSettings.Token, submitList);
 
-                        if (response1.Success)
+                        if (orderResponse.Success)
                         {
                             await RunOnUiThread(() =>
                             {
@@ -1219,18 +1217,14 @@ namespace IxnoTec.ViewModels
                         }
                         else
                         {
-                            var message = response1.Message;
-
-                            MessageWindow messageWindow = new MessageWindow(message);
+                            MessageWindow messageWindow = new MessageWindow(orderResponse.Message);
                             messageWindow.ShowDialog();
                             return (false, false);
                         }
                     }
                     else
                     {
-                        var message = response.Message;
-
-                        MessageWindow messageWindow = new MessageWindow(message);
+                        MessageWindow messageWindow = new MessageWindow(response.Message);
                         messageWindow.ShowDialog();
                         return (false, false);
                     }
@@ -1518,7 +1512,7 @@ namespace IxnoTec.ViewModels
         }
 
         /// <summary>
-        /// Gets or sets the issuance order environment point.
+        /// Gets or sets the issuance order.
         /// </summary>
         public JsonOrder IssuanceOrder
         {
@@ -1598,7 +1592,7 @@ namespace IxnoTec.ViewModels
         }
 
         /// <summary>
-        /// Gets or sets the list of same tagnid items.
+        /// Gets or sets the list of attached serials.
         /// </summary>
         public List<AttachedItem> AttachedSerials
         {
@@ -1778,7 +1772,7 @@ namespace IxnoTec.ViewModels
                 // Check if scanning is active; if yes, reset tag counts
                 if (IsScanning)
                 {
-                    ResetTagCountsIfNeeded();
+                    ResetTagFirstSeenTimes();
                 }
             }
             catch (Exception ex)
