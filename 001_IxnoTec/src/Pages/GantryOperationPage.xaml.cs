@@ -75,8 +75,7 @@ namespace IxnoTec.Pages
         {
             try
             {
-                var mqttPage = new MqttConnectionsPage();
-                NavigationService.Navigate(mqttPage);
+                NavigationService.Navigate(new MqttConnectionsPage());
             }
             catch (Exception ex)
             {
@@ -128,8 +127,8 @@ namespace IxnoTec.Pages
                 selectionWindow.ShowDialog();
                 if (selectionWindow.SelectedMode != null)
                 {
-                    bool isCaene = selectionWindow.SelectedMode.Value;
-                    NavigationService.Navigate(new PalletPage(2, isCaene));
+                    bool isPalletize = selectionWindow.SelectedMode.Value;
+                    NavigationService.Navigate(new PalletPage(2, isPalletize));
                 }
             }
             catch (Exception ex)

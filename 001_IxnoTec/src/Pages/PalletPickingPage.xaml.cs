@@ -139,8 +139,7 @@ namespace IxnoTec.Pages
         {
             try
             {
-                var window = new MqttConnectionsPage();
-                NavigationService.Navigate(window);
+                NavigationService.Navigate(new MqttConnectionsPage());
             }
             catch (Exception ex)
             {

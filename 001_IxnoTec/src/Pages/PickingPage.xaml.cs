@@ -140,8 +140,7 @@ namespace IxnoTec.Pages
                 {
                     await viewModel.StopScanningPallet();
                 }
-                var mqttConnectionsPage = new MqttConnectionsPage();
-                this.NavigationService.Navigate(mqttConnectionsPage);
+                this.NavigationService.Navigate(new MqttConnectionsPage());
             }
             catch (System.Exception ex)
             {

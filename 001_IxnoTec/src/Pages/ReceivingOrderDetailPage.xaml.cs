@@ -129,8 +129,7 @@ namespace IxnoTec.Pages
         {
             try
             {
-                var nextPage = new MqttConnectionsPage();
-                NavigationService.Navigate(nextPage);
+                NavigationService.Navigate(new MqttConnectionsPage());
             }
             catch (Exception ex)
             {

@@ -17,16 +17,16 @@ namespace IxnoTec.Windows
     {
         public bool Result { get; private set; }
         public List<string> Prefixes { get; private set; }
-        private string _type;
+        private string _scannerType;
         private readonly string _settingsFileName;
 
-        public PrefixWindow(string type)
+        public PrefixWindow(string scannerType)
         {
             InitializeComponent();
-            _type = type;
-            // Each type gets its own settings file. Example: type "Pallet" reads and writes
-            // "PalletPrefixSettings.json".
-            _settingsFileName = type + "PrefixSettings.json";
+            _scannerType = scannerType;
+            // Each scanner type gets its own settings file. Example: scannerType "Pallet" reads
+            // and writes "PalletPrefixSettings.json".
+            _settingsFileName = scannerType + "PrefixSettings.json";
             Prefixes = new List<string>();
             LoadPrefixes();
         }

@@ -17,19 +17,19 @@ namespace IxnoTec.Windows
             InitializeComponent();
         }
 
-        private void MainWindow_Loaded(object sender, RoutedEventArgs e)
+        private void StartupWindow_Loaded(object sender, RoutedEventArgs e)
         {
             mainFrame.Navigate(new LoginPage());
         }
 
-        private void MainWindow_Deactivated(object sender, EventArgs e)
+        private void StartupWindow_Deactivated(object sender, EventArgs e)
         {
             // The overlay ignores hit testing, so it only dims the window and clicks still reach
             // the frame.
             grayOut.Visibility = System.Windows.Visibility.Visible;
         }
 
-        private void MainWindow_Activated(object sender, EventArgs e)
+        private void StartupWindow_Activated(object sender, EventArgs e)
         {
             grayOut.Visibility = System.Windows.Visibility.Hidden;
         }
