@@ -3,7 +3,7 @@ using System.CodeDom;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using Newtonsoft.Json;  // Add Newtonsoft.Json NuGet package
+using Newtonsoft.Json;
 using System.IO;
 using System.Windows.Controls;
 
@@ -50,7 +50,7 @@ namespace IxnoTec.Modal
         {
             try
             {
-                // Convert the Protocol TextBox value to ComboBoxItem and get the content as a string value
+                // Take the Protocol ComboBox's selected item and get its content as a string value
                 ComboBoxItem selectedProtocolItem = ((ComboBox)this.FindName("Protocol"))?.SelectedItem as ComboBoxItem;
 
                 // int.Parse throws on empty or non-numeric port text. The catch below shows that
@@ -214,8 +214,8 @@ namespace IxnoTec.Modal
             var comboBox = sender as ComboBox;
             if (comboBox?.SelectedItem  is ComboBoxItem selectedItem)
             {
-                var hostField = this.FindName("Port") as TextBox;
-                if (hostField != null)
+                var portField = this.FindName("Port") as TextBox;
+                if (portField != null)
                 {
                     switch (selectedItem.Content.ToString())
                     {

@@ -38,7 +38,7 @@ namespace IxnoTec.Modal
         {
             try
             {
-                var json = JsonConvert.SerializeObject(_configuration, Newtonsoft.Json.Formatting.Indented);  // Use Newtonsoft.Json here
+                var json = JsonConvert.SerializeObject(_configuration, Newtonsoft.Json.Formatting.Indented);
                 File.WriteAllText(mqttConfigFilePath, json);
             }
             catch (Exception ex)

@@ -25,8 +25,8 @@ public class MqttSettings
         try
         {
             // Read from beside the executing assembly, where WriteConfigAsync writes.
-            string _fileName = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location)!, configFileName);
-            var jsonContent = await File.ReadAllTextAsync(_fileName, cancellationToken);
+            string filePath = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location)!, configFileName);
+            var jsonContent = await File.ReadAllTextAsync(filePath, cancellationToken);
             dynamic jsonSettings = JObject.Parse(jsonContent);
 
             // A missing ConnectedMqttSettings object throws here, so the catch installs defaults.
@@ -66,11 +66,11 @@ public class MqttSettings
     public async static Task<bool> WriteConfigAsync(CancellationToken cancellationToken = default(CancellationToken))
     {
         // Writes beside the executing assembly, not relative to the working directory.
-        string _fileName = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location)!, configFileName);
+        string filePath = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location)!, configFileName);
         // The anonymous wrapper produces the top-level ConnectedMqttSettings key that loading
         // expects.
         string jsonString = System.Text.Json.JsonSerializer.Serialize(new { ConnectedMqttSettings = connectedMqttSettings });
-        await File.WriteAllTextAsync(_fileName, jsonString, cancellationToken);
+        await File.WriteAllTextAsync(filePath, jsonString, cancellationToken);
 
         return true;
     }
