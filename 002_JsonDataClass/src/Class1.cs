@@ -154,14 +154,12 @@ namespace JsonDataClass.PRILENOR
 
         public static string GetGroundBinType()
         {
-            var result = JsonDoc.GetDescription(BinType.Ground);
-            return result;
+            return JsonDoc.GetDescription(BinType.Ground);
         }
 
         public static string GetRackBinType()
         {
-            var result = JsonDoc.GetDescription(BinType.Rack);
-            return result;
+            return JsonDoc.GetDescription(BinType.Rack);
         }
 
 
@@ -190,8 +188,8 @@ namespace JsonDataClass.PRILENOR
     public class JsonPetabytesResponse
     {
         /// <summary>
-        /// Lowercase property names are kept as they are, and serializers that keep property names
-        /// write them in this exact case.
+        /// The property names are lower case, and serializers that keep property names write them
+        /// in this exact case.
         /// </summary>
         public bool success { get; set; }
         public string message { get; set; }

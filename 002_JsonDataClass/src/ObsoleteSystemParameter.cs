@@ -24,8 +24,7 @@ namespace JsonDataClass
         [DefaultValue("ReplenishmentAlertIntervalMinutes")]
         ReplenishmentAlert,
         /// <summary>
-        /// The lower-case member name is kept as it stands; code matching by name must use this
-        /// exact case.
+        /// The member name is lower case; code matching by name must use this exact case.
         /// </summary>
         [DefaultValue("HideWarehouseInventoryPalletTab")]
         hidepallettab,

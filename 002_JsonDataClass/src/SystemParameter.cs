@@ -142,7 +142,7 @@ namespace JsonDataClass
         [DefaultValue("DCP")]
         DiscrepancyPrefix,
         /// <summary>
-        /// The member name is kept as spelled; lookups by name must match it exactly.
+        /// Lookups by name must match this spelling exactly.
         /// </summary>
         [DefaultValue("yyyyMMcccc")]
         DiscreapncyFormat,
